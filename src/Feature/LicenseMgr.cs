@@ -141,7 +141,7 @@ namespace Feature
 
             featureMap = featureMap_;
             licMgr = licMgr_;
-            pipeServer = new NamedPipeServerStream("LorvotorLicenseServer", PipeDirection.InOut, 128, PipeTransmissionMode.Message, PipeOptions.Asynchronous);
+            pipeServer = new NamedPipeServerStream("LorvotorLicenseServer", PipeDirection.InOut, 128, Environment.OSVersion.Platform == PlatformID.Win32NT ? PipeTransmissionMode.Message : PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
             Start();
         }
 
@@ -252,7 +252,7 @@ namespace Feature
 
                                 lock (licMgr)
                                 {
-                                    licMgr.ReleaseSecondary(internalFeatureName);
+                                    licMgr.ReleaseSecondary();
                                     nlog.Info("Checked in {0}", internalFeatureName);
                                 }
                             }
