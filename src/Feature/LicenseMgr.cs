@@ -336,7 +336,7 @@ namespace Feature
         }
 
         // Check out a license of internalFeatureName
-        protected void CheckOut(string internalFeatureName, ValueType msg, int debug, int threadID)
+        protected void CheckOut(string internalFeatureName, PipeDataWrap msg, int debug, int threadID)
         {
             int returnValue = DoCheckOut(internalFeatureName, msg, debug);
 

@@ -6,18 +6,17 @@ namespace Feature
     public partial class Listener
     {
         // Full check out of internalFeatureName, returns the licence library's code
-        protected int DoCheckOut(string internalFeatureName, ValueType msg, int debug)
+        protected int DoCheckOut(string internalFeatureName, PipeDataWrap msg, int debug)
         {
             int tid = System.Threading.Thread.CurrentThread.ManagedThreadId;
-            PipeDataWrap request = (PipeDataWrap)msg;
             int returnValue;
 
             lock (licMgr)
             {
-                returnValue = licMgr.CheckOut(internalFeatureName, request.version);
+                returnValue = licMgr.CheckOut(internalFeatureName, msg.version);
                 if (returnValue == 0)
                 {
-                    WriteLicenseFile(request, internalFeatureName, debug, tid);
+                    WriteLicenseFile(msg, internalFeatureName, debug, tid);
                 }
                 else
                 {
