@@ -83,8 +83,7 @@ namespace Feature
         public static PipeDataWrap FromBytes(byte[] inBuffer)
         {
             // Check the size to avoid memory overflow
-            int dataSize = PipeDataSize;
-            if (inBuffer.Length != dataSize)
+            if (inBuffer.Length != PipeDataSize)
             {
                 throw new ArgumentException();
             }
@@ -93,7 +92,7 @@ namespace Feature
             string fVersion;
             string fAction;
             string fInput;
-            string fOutKey;
+            string fOutputFile;
 
             int sIndex;
 
@@ -102,7 +101,7 @@ namespace Feature
 
             fName = System.Text.Encoding.Default.GetString(inBuffer, 0, 50);
             sIndex = fName.IndexOf("\0");
-            data.featureName = fName.Remove(sIndex); ;
+            data.featureName = fName.Remove(sIndex);
 
             fVersion = System.Text.Encoding.Default.GetString(inBuffer, 50, 10);
             sIndex = fVersion.IndexOf("\0");
@@ -117,9 +116,9 @@ namespace Feature
             sIndex = fInput.IndexOf("\0");
             data.input = fInput.Remove(sIndex);
 
-            fOutKey = System.Text.Encoding.Default.GetString(inBuffer, 1070, 255);
-            sIndex = fOutKey.IndexOf("\0");
-            data.outputFile = fOutKey.Remove(sIndex);
+            fOutputFile = System.Text.Encoding.Default.GetString(inBuffer, 1070, 255);
+            sIndex = fOutputFile.IndexOf("\0");
+            data.outputFile = fOutputFile.Remove(sIndex);
 
             return data;
         }
@@ -235,7 +234,6 @@ namespace Feature
                     if (string.Compare(msg.action, "CheckIn") == 0)
                     {
                         // We are asked to release a license.
-                        bool featureRemoved = false; // attempted to remove the feature?
                         if (featureMap.ContainsKey(internalFeatureName))
                         {
                             var theCount = featureMap[internalFeatureName];
@@ -246,7 +244,6 @@ namespace Feature
                             // If theCount is zero then remove the feature
                             if (featureMap[internalFeatureName] <= 0)
                             {
-                                featureRemoved = true;
                                 int value;
                                 featureMap.TryRemove(internalFeatureName, out value);
 
@@ -260,8 +257,7 @@ namespace Feature
                     }
                     else
                     {
-                        bool alreadyThere = false;
-                        alreadyThere = featureMap.ContainsKey(internalFeatureName);
+                        bool alreadyThere = featureMap.ContainsKey(internalFeatureName);
 
                         if (alreadyThere)
                         {
